@@ -26,11 +26,8 @@ namespace KBpPreveBD.ServiceReference {
         [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_DataRequest(string ProviderName, object[] Data);
         
-        /// <summary>
-        /// No known-type attribute here, so a reply holding an object[] relies on the contract's
-        /// other declarations to deserialize.
-        /// </summary>
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBpPreveWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKBpPreveWCF/AS_GetProviderNamesResponse")]
+        [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKBpPreveWCF/AS_GetParams", ReplyAction="http://kactus/IKBpPreveWCF/AS_GetParamsResponse")]
