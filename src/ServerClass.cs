@@ -81,8 +81,8 @@ namespace KBpPreveBD
         #region Métodos Adicionales
         /// <summary>
         /// Rebuilds the channel with the saved endpoint values and logs in again with the saved
-        /// login data. ProgramLogin returns 0 when its own call fails on the network, so this only
-        /// throws when the server answers 1.
+        /// login data. ProgramLogin answers 1 both when the server refuses the login and when its
+        /// own call fails on the network, and this then throws with its text.
         /// </summary>
         private void InicializaServer()
         {
@@ -97,12 +97,16 @@ namespace KBpPreveBD
 
         /// <summary>
         /// The values are stored before the channel is built so a later reconnect reuses them. The
-        /// previous channel is replaced without being closed.
+        /// previous channel is aborted before it is replaced.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;            
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             ServiceWrapper<IKBpPreveWCF> wrappedClient = new ServiceWrapper<IKBpPreveWCF>(valueA,valueB);
             com = wrappedClient.Channel;
         }
@@ -113,7 +117,7 @@ namespace KBpPreveBD
 
         /// <summary>
         /// Abort is used on a faulted channel because Close on it throws; Close on an open channel
-        /// waits for the session to end.
+        /// waits for the session to end, and is followed by Abort when it fails or times out.
         /// </summary>
         public void Dispose()
         {
@@ -127,7 +131,18 @@ namespace KBpPreveBD
                 else
                 {
                     // Else try a clean close.
-                    ((IClientChannel)com).Close();
+                    try
+                    {
+                        ((IClientChannel)com).Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        ((IClientChannel)com).Abort();
+                    }
                 }
             }
         }
@@ -138,8 +153,8 @@ namespace KBpPreveBD
 
        
         /// <summary>
-        /// Retried once after reconnecting on communication or timeout errors. A second failure
-        /// inside the catch is not caught and reaches the caller raw.
+        /// Reconnects on communication or timeout errors but does not send the delta again, since
+        /// the server may already have applied it; the caller gets the error.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -164,28 +179,12 @@ namespace KBpPreveBD
             catch (CommunicationException e)        // CommunicationException
             {
                 InicializaServer();     // Se re-inicializa la clase;
-                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultado == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return resultado;
-                }
+                throw new COMException(e.GetType().FullName + e.Message);
             }
             catch (TimeoutException e)              // TimeoutException
             {
                 InicializaServer();     // Se re-inicializa la clase;
-                object resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultado == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return resultado;
-                }
+                throw new COMException(e.GetType().FullName + e.Message);
             }
             catch (Exception e)                    // System.Exception
             {
@@ -403,8 +402,7 @@ namespace KBpPreveBD
 
         /// <summary>
         /// Also called by InicializaServer, which is why the input is saved first. Network errors
-        /// return 0 with the message in p_txtError instead of throwing, so the caller must inspect
-        /// the text.
+        /// return 1, as a refused login does, with the message in p_txtError instead of throwing.
         /// </summary>
         public int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError)
         {
@@ -426,13 +424,13 @@ namespace KBpPreveBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)              // TimeoutException
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)                     // System.Exception
             {
@@ -614,8 +612,8 @@ namespace KBpPreveBD
         }
 
         /// <summary>
-        /// Retried once after reconnecting, like the reads, even though the statement may already
-        /// have run on the server before the failure.
+        /// Reconnects on communication or timeout errors but does not send the statement again,
+        /// since it may already have run on the server; the caller gets the error.
         /// </summary>
         public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out String pStError)
         {
@@ -633,20 +631,12 @@ namespace KBpPreveBD
             catch (CommunicationException e)        // CommunicationException
             {
                 InicializaServer();     // Se re-inicializa la clase;
-                // Recast from the original argument because the out parameter of the failed call
-                // may not hold the input.
-                object[] myDataIn = (object[])pDataIN;
-                int resultado = com.EjecutarSQL(myDataIn, out myDataIn, out pStError);
-                pDataOUT = myDataIn;
-                return resultado;
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
             catch (TimeoutException e)              // TimeoutException
             {
                 InicializaServer();     // Se re-inicializa la clase;
-                object[] myDataIn = (object[])pDataIN;
-                int resultado = com.EjecutarSQL(myDataIn, out myDataIn, out pStError);
-                pDataOUT = myDataIn;
-                return resultado;
+                throw new COMException(e.GetType().FullName + "  " + e.Message);
             }
             catch (Exception e)                     // System.Exception
             {

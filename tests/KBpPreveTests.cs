@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Xunit;
 
@@ -120,6 +121,12 @@ namespace KBpPreveBD.Tests
             object[] mensajes = (object[])kbp.AS_ApplyUpdates("PAGOS6", delta, -1, out errores, ref duenio);
             Assert.Equal(1, errores);
             Assert.Contains("NOT NULL", (string)Assert.Single(mensajes));
+
+            // So many refused rows that the reply overflows the client's quota after the server
+            // saved the good one; the batch must not be applied again.
+            delta = new object[] { new object[] { 4, 40 } }.Concat(Enumerable.Repeat(new object[] { 5, null }, 1500)).ToArray();
+            Assert.Throws<COMException>(() => kbp.AS_ApplyUpdates("PAGOS6", delta, -1, out errores, ref duenio));
+            Assert.Equal(new object[] { new object[] { 4L } }, Leer(kbp, "SELECT ID FROM PAGOS6 WHERE ID = 4"));
         }
 
         [Fact]
@@ -206,6 +213,13 @@ namespace KBpPreveBD.Tests
             Assert.Equal(1, kbp.EjecutarSQL(new object[] { "SELEC 1" }, out filas, out error));
             Assert.Contains("syntax error", error);
             Assert.Empty((object[])filas);
+
+            // A reply too large for the client drops the connection after the update ran; it must
+            // not run again.
+            Ejecutar(kbp, "CREATE TABLE SALDOS15 (SALDO)");
+            Ejecutar(kbp, "INSERT INTO SALDOS15 VALUES (0)");
+            Assert.Throws<COMException>(() => kbp.EjecutarSQL(new object[] { "UPDATE SALDOS15 SET SALDO = SALDO + 10 RETURNING hex(zeroblob(40000))" }, out _, out _));
+            Assert.Equal(new object[] { new object[] { 10L } }, Leer(kbp, "SELECT SALDO FROM SALDOS15"));
         }
 
         [Fact]
@@ -223,12 +237,12 @@ namespace KBpPreveBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_WithNoServerAnswersZeroWithTheTransportText()
+        public void ProgramLogin_WithNoServerAnswersOneWithTheTransportText()
         {
             using KBpPreve kbp = new KBpPreve();
             kbp.Set_Appserver("localhost", ServidorFixture.PuertoLibre());
 
-            Assert.Equal(0, kbp.ProgramLogin(new object[] { "ana", "clave" }, out object datos, out string error));
+            Assert.Equal(1, kbp.ProgramLogin(new object[] { "ana", "clave" }, out object datos, out string error));
             Assert.Equal(0, datos);
             Assert.NotEmpty(error);
         }

@@ -1,8 +1,9 @@
 // Stand-in for the application server, which can't be had here: hosts KBpPreveWCFServicio at
-// net.tcp://localhost:PORT/IKBpPreveWCF under Mono, with the two Mono mends a .NET client needs.
+// net.tcp://localhost:PORT/IKBpPreveWCF under Mono, with the three Mono mends a .NET client needs.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -30,7 +31,9 @@ namespace AppServer
 
             string direccion = "net.tcp://localhost:" + args[0] + "/IKBpPreveWCF";
             ServiceHost host = new ServiceHost(typeof(KBpPreveWCFServicio));
-            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKBpPreveWCF), new NetTcpBinding(SecurityMode.None), direccion);
+            // NetTcpBinding without security, less the transaction layer, so that the host's
+            // listener is Mono's TCP listener itself.
+            ServiceEndpoint endpoint = host.AddServiceEndpoint(typeof(IKBpPreveWCF), new CustomBinding(new BinaryMessageEncodingBindingElement(), new TcpTransportBindingElement()), direccion);
             foreach (OperationDescription operacion in endpoint.Contract.Operations)
             {
                 operacion.Behaviors.Remove<DataContractSerializerOperationBehavior>();
@@ -38,8 +41,26 @@ namespace AppServer
             }
             host.Description.Behaviors.Add(new ManejadorDeErrores());
             host.Open();
+            foreach (ChannelDispatcher dispatcher in host.ChannelDispatchers)
+            {
+                FieldInfo sesiones = dispatcher.Listener.GetType().GetField("accepted_channels", BindingFlags.NonPublic | BindingFlags.Instance);
+                sesiones.SetValue(dispatcher.Listener, new SesionesSinGuardar());
+            }
             Console.WriteLine("AppServer escuchando en " + direccion);
             Thread.Sleep(Timeout.Infinite);
+        }
+    }
+
+    /// <summary>
+    /// Mono's TCP listener asks each session it holds for its peer before it takes a new
+    /// connection; a session whose client has just reset it throws there and the new connection is
+    /// lost, so a client that reconnects at once after an abort waits out its timeout. The
+    /// listener is given this list, which holds none; each session still ends on its own.
+    /// </summary>
+    class SesionesSinGuardar : SynchronizedCollection<IDuplexSessionChannel>
+    {
+        protected override void InsertItem(int index, IDuplexSessionChannel item)
+        {
         }
     }
 
