@@ -324,8 +324,7 @@ namespace KBpPreveBD
         {
             try
             {
-                object resultado =  com.AS_GetParams(ProviderName, ref OwnerData);
-                return resultado;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)                // FaultException
             {
@@ -487,8 +486,7 @@ namespace KBpPreveBD
         {
             try
             {
-                DateTime resultado = com.BuscarFechaServidor();
-                return resultado;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException e)                // FaultException
             {
@@ -564,8 +562,7 @@ namespace KBpPreveBD
             try
             {
                 Object[] myDataIN = (object[])pDataIN;
-                int resultado = com.GenerarRMT(myDataIN);
-                return resultado;
+                return com.GenerarRMT(myDataIN);
             }
             catch (FaultException e)                // FaultException
             {
