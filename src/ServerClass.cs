@@ -210,9 +210,7 @@ namespace KBpPreveBD
             }
 
             Object[] param;
-            // The DBNull test is redundant after the replacement above but keeps the array branch
-            // to real arrays only.
-            if (Params is Object[] & !(Params is DBNull))
+            if (Params is Object[])
             {
                 param = (object[])Params;
             }
