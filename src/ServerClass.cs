@@ -68,7 +68,7 @@ namespace KBpPreveBD
         /// Shown to the user instead of the transport's own text when a call fails on timeout or,
         /// in some methods, on communication errors.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string MensajeInactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         #endregion
 
         #region Constructor and Destructor
@@ -285,7 +285,7 @@ namespace KBpPreveBD
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -310,7 +310,7 @@ namespace KBpPreveBD
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -335,7 +335,7 @@ namespace KBpPreveBD
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -360,7 +360,7 @@ namespace KBpPreveBD
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -388,7 +388,7 @@ namespace KBpPreveBD
             }
             catch (TimeoutException e)              // TimeoutException					
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -464,11 +464,11 @@ namespace KBpPreveBD
             }
             catch (CommunicationException e)        // CommunicationException
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -492,11 +492,11 @@ namespace KBpPreveBD
             }
             catch (CommunicationException e)        // CommunicationException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -517,11 +517,11 @@ namespace KBpPreveBD
             }
             catch (CommunicationException e)        // CommunicationException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -543,11 +543,11 @@ namespace KBpPreveBD
             }
             catch (CommunicationException e)        // CommunicationException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -568,11 +568,11 @@ namespace KBpPreveBD
             }
             catch (CommunicationException e)        // CommunicationException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
@@ -594,11 +594,11 @@ namespace KBpPreveBD
             }
             catch (CommunicationException e)        // CommunicationException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)              // TimeoutException
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception e)                     // System.Exception
             {
