@@ -63,7 +63,7 @@ namespace KBpPreveBD
         /// connection.
         /// </summary>
         object g_data_in, g_data_out;
-        String g_Txterror, g_valueA, g_valueB;
+        String g_Txterror, g_servidor, g_puerto;
         /// <summary>
         /// Shown to the user instead of the transport's own text when a call fails on timeout or,
         /// in some methods, on communication errors.
@@ -88,7 +88,7 @@ namespace KBpPreveBD
         {
            // Needs a prior Set_Appserver and ProgramLogin; otherwise both saved values and the
            // saved login data are null.
-           Set_Appserver(g_valueA, g_valueB);
+           Set_Appserver(g_servidor, g_puerto);
            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
            {
                throw new COMException(g_Txterror);
@@ -101,8 +101,8 @@ namespace KBpPreveBD
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;            
+            g_servidor = valueA;
+            g_puerto = valueB;            
             if (com != null)
             {
                 ((IClientChannel)com).Abort();

@@ -11,10 +11,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(String valueA, String valueB)
+        public ServiceWrapper(String servidor, String puerto)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress address = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
             ChannelFactory<T> factory = new ChannelFactory<T>(binding, address);
             Channel = factory.CreateChannel();
         }
