@@ -253,8 +253,8 @@ namespace KBpPreveBD
         }
 
         /// <summary>
-        /// DBNull becomes { "" }; any other value that is not object[] fails the cast and surfaces
-        /// through the general catch as a COMException.
+        /// DBNull becomes { "" }; any other value that is not object[] fails the cast, which comes
+        /// before the try, so the caller gets the InvalidCastException itself.
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
